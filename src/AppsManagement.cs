@@ -9,6 +9,7 @@ namespace Ixlelin.Framework
 	using System.Web.UI;
 
 	using Dot.Tmpl;
+	using Ionic.Zip;
 	using Dot.StreamObject;
 	using Ixlelin.Framework.Business;
 	using Ixlelin.Framework.Util;
@@ -249,7 +250,7 @@ namespace Ixlelin.Framework
 					}
 					else
 					{
-						List<string> _Files = Packages(new DirectoryInfo(APP_PATH + "\\System\\Packages"));
+						List<string> _Files = Packages(new DirectoryInfo(System.IO.Path.Combine(APP_PATH, "System", "Packages")));
 						VContexts _VContexts = new VContexts();
 
 						foreach(string Input in _Files)
