@@ -26,7 +26,6 @@ namespace Dot.StreamObject
 
 		public bool Writeable
 		{
-			get { return _Transaction != null; }
 			set
 			{
 				if(value && _Transaction == null)
@@ -84,7 +83,6 @@ namespace Dot.StreamObject
 
 		public string CommandText
 		{
-			get { return _Command.CommandText; }
 			set { _Command.CommandText = value; }
 		}
 
