@@ -143,6 +143,7 @@ namespace Ixlelin.Framework
 										File.Delete(path2);
 									}
 
+									Trans.Close();
 									Trans = new StreamContext(lnk_DbName);
 									Trans.Writeable = true;
 									foreach(string _SQL in objArray)
@@ -159,6 +160,7 @@ namespace Ixlelin.Framework
 			catch(Exception e)
 			{
 				ZZTrace.Error(ZFILE_NAME, e);
+				Trans.Close();
 			}
 		}
 
@@ -183,6 +185,7 @@ namespace Ixlelin.Framework
 
 				ZZTrace.Error(ZFILE_NAME,"_ZZLOGON_SSD=" + _ZZLOGON_SSD);
 
+				Trans.Close();
 				Trans = new StreamContext(lnk_DbName);
 				ZZSetting _ZZSetting = new ZZSetting();
 				_ZZSetting.Trans = Trans;
@@ -239,7 +242,7 @@ namespace Ixlelin.Framework
 
 							if(lnk_MU != "")
 							{
-								if(INPUT.getValue("Module").IndexOf(lnk_MU) >= 0)
+								if((INPUT.getValue("Module") ?? "").IndexOf(lnk_MU) >= 0)
 								{
 									_List.Add(INPUT);
 								}
@@ -290,7 +293,10 @@ namespace Ixlelin.Framework
 												objQueryRows.Close();
 
 												_VContexts.setValue(INPUT.getValue("Package"),INPUT);
-												_List.Add(INPUT);
+												if(lnk_MU == "" || (INPUT.getValue("Module") ?? "").IndexOf(lnk_MU) >= 0)
+												{
+													_List.Add(INPUT);
+												}
 											} //foreach
 										} //if
 									}
@@ -330,6 +336,7 @@ namespace Ixlelin.Framework
 					"TargetSite=[" + ex.TargetSite + "]";
 				
 				ZZTrace.Error(ZFILE_NAME,cError);
+				objTextWriter.Write(cError);
 			}
 			finally {
 				Trans.Close();

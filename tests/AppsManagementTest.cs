@@ -56,6 +56,7 @@ namespace Ixlelin.Framework.Tests
 			Package("CRM", "Sales");
 			Package("STK", "Stock");
 			Package("NOMANIFEST", null, "readme.txt", "x");
+			Package("NOMODULE", null, "manifest", "{\"NOMODULE\": {\"Package\": \"NOMODULE\"}}");
 			File.WriteAllText(cPackages + "NOZIP.zip", "no zip");
 
 			string cPage = Page("");
