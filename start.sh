@@ -7,7 +7,7 @@ if ! dpkg -s mono-complete mono-fastcgi-server4 nginx postgresql > /dev/null 2>&
 	apt-get update
 	DEBIAN_FRONTEND=noninteractive apt-get install -y mono-complete mono-fastcgi-server4 nginx postgresql
 fi
-pg_ctlcluster 15 main status > /dev/null || { rm -f /run/postgresql/.s.PGSQL.5432*; pg_ctlcluster 15 main start; }
+pg_isready -q || { rm -f /run/postgresql/.s.PGSQL.5432* /var/lib/postgresql/15/main/postmaster.pid; pg_ctlcluster 15 main start; }
 runuser -u postgres -- psql -qc "CREATE ROLE ixlelin LOGIN PASSWORD 'ixlelin'" 2> /dev/null || true
 mkdb() { runuser -u postgres -- createdb -O ixlelin $1 && PGPASSWORD=ixlelin psql -qh 127.0.0.1 -U ixlelin -d $1 -f src/schema.sql; }
 if [ "$1" = test ]; then
