@@ -179,8 +179,6 @@ namespace Ixlelin.Framework
 		{
 			try
 			{
-				String cZZLOGON_SSD = "", cApplication = "", cDataset = "", cTemplate = "", cMU = "";
-
 				lnk_LOGON_LANG = ZZGeneral.XRequest("lnk_LOGON_LANG");
 
 				ZZTrace.Error(ZFILE_NAME,"_ZZLOGON_SSD=" + _ZZLOGON_SSD);
@@ -206,7 +204,6 @@ namespace Ixlelin.Framework
 
 				ZZDocsPermission _ZZDocsPermission = new ZZDocsPermission();
 				String _XLiveBlock_Module_Key = lnk_DbName + "_" + _ZZLOGON_SSD + "_XLiveBlock_Navigator_" + lnk_MU;
-				String cImage_Switch = "UPl/L.ashx";
 				_ZZDocsPermission.Trans = Trans;
 
 				if(objCacheData.ContainsKey(_XLiveBlock_Module_Key))
