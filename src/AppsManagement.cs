@@ -134,24 +134,21 @@ namespace Ixlelin.Framework
 								{
 									File.Delete(path2);
 								}
-								using (MemoryStream memStream = new MemoryStream())
+								e.Extract(APP_PATH + "\\temp\\" + DateTime.Now.ToString("yyyyMMdd") + "\\");
+								List<string> objArray = ZZGeneral.ParseSqlFile(path2);
+								if ( File.Exists(path2) )
 								{
-									e.Extract(APP_PATH + "\\temp\\" + DateTime.Now.ToString("yyyyMMdd") + "\\");
-									List<string> objArray = ZZGeneral.ParseSqlFile(path2);
-									if ( File.Exists(path2) )
-									{
-										File.Delete(path2);
-									}
-
-									Trans.Close();
-									Trans = new StreamContext(lnk_DbName);
-									Trans.Writeable = true;
-									foreach(string _SQL in objArray)
-									{
-										Trans.Execute(_SQL);
-									}
-									Trans.Commit();
+									File.Delete(path2);
 								}
+
+								Trans.Close();
+								Trans = new StreamContext(lnk_DbName);
+								Trans.Writeable = true;
+								foreach(string _SQL in objArray)
+								{
+									Trans.Execute(_SQL);
+								}
+								Trans.Commit();
 							}
 						}
 					}
@@ -199,8 +196,7 @@ namespace Ixlelin.Framework
 				ZZTrace.Error(ZFILE_NAME,lnk_MU);
 				ZZTrace.Error(ZFILE_NAME,lnk_LOGON_LANG);
 
-				StringBuilder cTemplateXLive_B = new StringBuilder();
-				cTemplateXLive_B = ZZGeneral.ReadStream(APP_PATH + "system\\templates\\" + "AppsManagement.tpl");
+				StringBuilder cTemplateXLive_B = ZZGeneral.ReadStream(APP_PATH + "system\\templates\\" + "AppsManagement.tpl");
 
 				ZZDocsPermission _ZZDocsPermission = new ZZDocsPermission();
 				String _XLiveBlock_Module_Key = lnk_DbName + "_" + _ZZLOGON_SSD + "_XLiveBlock_Navigator_" + lnk_MU;
@@ -270,9 +266,7 @@ namespace Ixlelin.Framework
 											_MemoryStream.Position = 0;
 											_MemoryStream.Read(data, 0, data.Length);
 
-											UTF8Encoding temp = new UTF8Encoding();
-
-											VContexts _VContexts2 = new VContexts(temp.GetString(data));
+											VContexts _VContexts2 = new VContexts(Encoding.UTF8.GetString(data));
 
 											foreach(String Input2 in _VContexts2.Names)
 											{
@@ -320,9 +314,7 @@ namespace Ixlelin.Framework
 					objManager3.SetValue("lnk_DbName",lnk_DbName);
 					objManager3.SetValue("lnk_Module",lnk_MU);
 
-					String cTemplateXLive = objManager3.Process();
-
-					objTextWriter.Write(cTemplateXLive);
+					objTextWriter.Write(objManager3.Process());
 				}
 
 			}
