@@ -125,20 +125,20 @@ namespace Ixlelin.Framework
 							}
 							else if(cExt == ".sql")
 							{
-								string path2 = APP_PATH + "\\temp\\" + DateTime.Now.ToString("yyyyMMdd") + "\\" + e.FileName;
-								if (!_IsInside(APP_PATH + "\\temp\\" + DateTime.Now.ToString("yyyyMMdd") + "\\", path2))
+								string cSqlFile = APP_PATH + "\\temp\\" + DateTime.Now.ToString("yyyyMMdd") + "\\" + e.FileName;
+								if (!_IsInside(APP_PATH + "\\temp\\" + DateTime.Now.ToString("yyyyMMdd") + "\\", cSqlFile))
 								{
 									continue;
 								}
-								if (File.Exists(path2))
+								if (File.Exists(cSqlFile))
 								{
-									File.Delete(path2);
+									File.Delete(cSqlFile);
 								}
 								e.Extract(APP_PATH + "\\temp\\" + DateTime.Now.ToString("yyyyMMdd") + "\\");
-								List<string> objArray = ZZGeneral.ParseSqlFile(path2);
-								if ( File.Exists(path2) )
+								List<string> objArray = ZZGeneral.ParseSqlFile(cSqlFile);
+								if ( File.Exists(cSqlFile) )
 								{
-									File.Delete(path2);
+									File.Delete(cSqlFile);
 								}
 
 								Trans.Close();
